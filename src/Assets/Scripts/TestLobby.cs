@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using Core;
 using System.Threading.Tasks;
 using Helpers;
+using Helpers.Extensions;
 using Data.Utility;
 using System.Linq;
 
@@ -45,7 +46,7 @@ public class TestLobby : NetCodeLobby<TestLobby>{
 				var data = new Dictionary<string, DataObject>();
                 if (value.lobbyData != null) foreach (var dataField in value.lobbyData) data.Add(dataField.Item1, new DataObject(dataField.Item2, dataField.Item3, dataField.Item4));
 
-                var player = new Player(data: playerData);
+                var player = new Unity.Services.Lobbies.Models.Player(data: playerData);
 
                 newLobbyOptions = new CreateLobbyOptions{
                     Player = player,

@@ -64,6 +64,8 @@ public abstract class AuthenticatorBase<Auth> : Core.Singelton<Auth>, IAuthentic
         remove { m_OnSignIn -= value; }
     }
 
+    public bool Initialized { get; private set; }
+
     public bool SignedIn { get => m_SignedIn; private set => m_SignedIn = value; }
 
     public string PlayerID { get => playerID; private set => playerID = value; }

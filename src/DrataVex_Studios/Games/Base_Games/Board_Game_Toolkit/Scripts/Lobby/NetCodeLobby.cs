@@ -24,7 +24,7 @@ public abstract class NetCodeLobby<LobbyType> : LobbyBase<LobbyType> where Lobby
     public string LobbyCode => lobby?.LobbyCode;
     protected Lobby lobby 
     {
-        get => m_lobby;
+        get => InLobby ? m_lobby : null;
         set
         {
             m_lobby = value;
