@@ -239,4 +239,13 @@ public class LobbyTests : Play
         Assert.True(NetworkManager.Singleton.IsClient);
         Assert.False(NetworkManager.Singleton.IsServer);
     }
+
+    [Fact]
+    public void JoinRelay_WithAnUnknownCode_LogsTheErrorAndStartsNothing()
+    {
+        Await(TestRelay.Instance().JoinRelay("NOCODE"));
+
+        Assert.Contains("Error: Join code not found.", Log);
+        Assert.False(NetworkManager.Singleton.IsClient);
+    }
 }
