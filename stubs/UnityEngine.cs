@@ -109,10 +109,9 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            if (activeSelf == value) return;
-            bool parentActive = transform.parent == null || transform.parent.gameObject.activeInHierarchy;
+            bool wasActive = activeInHierarchy;
             activeSelf = value;
-            if (parentActive) Activate(value);
+            if (activeInHierarchy != wasActive) Activate(value);
         }
 
         public void SendMessage(string methodName)
