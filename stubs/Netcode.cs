@@ -79,19 +79,7 @@ namespace Unity.Netcode
             return true;
         }
 
-        public void DisconnectClient(ulong clientId)
-        {
-            if (clientId == LocalClientId)
-            {
-                Shutdown();
-                return;
-            }
-            NetworkManager client;
-            lock (running) clients.Remove(clientId, out client);
-            client?.Shutdown();
-        }
-
-        void Shutdown()
+        public void Shutdown()
         {
             NetworkBehaviour[] despawned;
             NetworkManager[] dropped;

@@ -94,11 +94,16 @@ public class CardGameTests : Play
 
         Assert.True(NetworkManager.Singleton.IsClient);
         Assert.False(NetworkManager.Singleton.IsServer);
+
+        Press("disconnect");
+
+        Assert.False(NetworkManager.Singleton.IsClient);
     }
 
     [Fact]
     public void Disconnect_ClearsTheDeck_AndLeavesAFreshCardGame()
     {
+        CardGame original = scene.Game;
         Press("host");
         Press("shuffle");
         Press("disconnect");
@@ -106,7 +111,11 @@ public class CardGameTests : Play
         Assert.False(NetworkManager.Singleton.IsServer);
         Assert.Equal("Deck Size: 0", scene.DeckLabel.text);
         Assert.Equal(0, Views);
-        Assert.Equal(2, Object.FindObjectsOfType<CardGame>().Length);
+        Assert.NotSame(original, Assert.Single(Object.FindObjectsOfType<CardGame>()));
+
+        Press("host");
+
+        Assert.Equal(standardDeck, scene.Deck);
     }
 
     [Fact]

@@ -226,6 +226,10 @@ public class LobbyTests : Play
         Lobby other = OtherPlayerCreates();
         SignedIn();
         JoinedWith("join " + other.LobbyCode);
+        var otherHost = new UnityEngine.GameObject("OtherHost").AddComponent<NetworkManager>();
+        otherHost.StartServer();
+        int joinedOn = 0;
+        otherHost.OnClientConnectedCallback += _ => joinedOn = System.Environment.CurrentManagedThreadId;
 
         var allocation = RelayService.Instance.CreateAllocationAsync(2).Result;
         string joinCode = RelayService.Instance.GetJoinCodeAsync(allocation.AllocationId).Result;
@@ -238,6 +242,7 @@ public class LobbyTests : Play
         Assert.Contains("Joined relay with join code: " + joinCode, Log);
         Assert.True(NetworkManager.Singleton.IsClient);
         Assert.False(NetworkManager.Singleton.IsServer);
+        Assert.Equal(System.Environment.CurrentManagedThreadId, joinedOn);
     }
 
     [Fact]

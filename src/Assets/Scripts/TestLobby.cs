@@ -234,14 +234,14 @@ public class TestLobby : NetCodeLobby<TestLobby>{
         UnityMainThreadDispatcher.Instance().Enqueue(() => RoomCode.text = lobby.LobbyCode);
     }
     protected override async void OnLobbyRefresh() {
-        await LobbyTask(Task.Run(async() => {
+        await LobbyTask(new System.Func<Task>(async() => {
             if (!IsLobbyHost && lobbyInfo.lobbyData.Select(x => x.Item1).Contains("JoinCode")){
                 var code = lobbyInfo.lobbyData.Where(x => x.Item1 == "JoinCode").FirstOrDefault().Item3;
                 await TestRelay.Instance().JoinRelay(code);
                 lobby = null;
 				OnGameStart();
 			}
-        }));
+        })());
     }
     #endregion
 

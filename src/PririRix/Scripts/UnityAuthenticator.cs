@@ -99,7 +99,7 @@ public abstract class UnityAuthenticator<Auth> : AuthenticatorBase<Auth> where A
     {
         InitializationOptions options = new InitializationOptions();
 
-        var profile = Guid.NewGuid().ToString().Erase("-").Substring(2, 30);
+        var profile = "default";
         options.SetProfile(profile);
 
         await UnityServices.InitializeAsync(options);

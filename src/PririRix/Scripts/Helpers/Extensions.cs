@@ -5,8 +5,6 @@ namespace Helpers.Extensions
     public static class ExtendedStrings
     {
         public static bool IsNullOrWhiteSpace(this string value) => string.IsNullOrWhiteSpace(value);
-
-        public static string Erase(this string value, string part) => value.Replace(part, string.Empty);
     }
 
     public static class ExtendedNumbers

@@ -47,9 +47,11 @@ public class CardGame : NetworkBehaviour
         {
             NetworkManager.Singleton.OnClientConnectedCallback -= OnClientJoined;
         }
+        Clients?.Clear();
         Deck.ClearDeck();
         RefreshUI();
         Instantiate(this);
+        Destroy(gameObject);
     }
 
     private void Update()

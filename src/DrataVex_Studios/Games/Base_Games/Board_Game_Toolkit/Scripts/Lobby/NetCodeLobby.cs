@@ -147,11 +147,11 @@ public abstract class NetCodeLobby<LobbyType> : LobbyBase<LobbyType> where Lobby
     {
         await LobbyTask
         (
-            Task.Run(async () =>
+            new Func<Task>(async () =>
             {
                 lobby = await LobbyService.Instance.GetLobbyAsync(LobbyID);
                 OnLobbyRefresh();
-            })
+            })()
         );
     }
     protected virtual void OnLobbyRefresh() { }
