@@ -83,16 +83,14 @@ public class CardGame : NetworkBehaviour
     {
         Debug.Log("Deck Shuffled");
         GameData.Deck = Deck;
-        string Deckk = JsonUtility.ToJson(GameData.Deck);
-        UpdateClientDeckClientRpc(Deckk);
+        UpdateClientDeckClientRpc(JsonUtility.ToJson(GameData.Deck));
     }
 
     void UpdateNetwork(ICard x = null)
     {
         Debug.Log("Card Drawn");
         GameData.Deck = Deck;
-        string Deckk = JsonUtility.ToJson(GameData.Deck);
-        UpdateClientDeckClientRpc(Deckk);
+        UpdateClientDeckClientRpc(JsonUtility.ToJson(GameData.Deck));
     }
 
     void RefreshUI(NetworkGameData x, NetworkGameData _) => RefreshUI();
