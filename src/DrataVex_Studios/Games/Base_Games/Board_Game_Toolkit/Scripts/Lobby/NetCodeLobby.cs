@@ -16,8 +16,8 @@ public abstract class NetCodeLobby<LobbyType> : LobbyBase<LobbyType> where Lobby
     private const float heartbeatPulse = 15f;
     private const float lobbyUpdateTime = 1.1f;
 
-    private float hearbeatTimer = 15f;
-    private float lobbyUpdateFrame = 1.1f;
+    private float hearbeatTimer = heartbeatPulse;
+    private float lobbyUpdateFrame = lobbyUpdateTime;
     private Lobby m_lobby;
 
     protected override string EnvironmentKey => lobby?.EnvironmentId;
@@ -49,7 +49,7 @@ public abstract class NetCodeLobby<LobbyType> : LobbyBase<LobbyType> where Lobby
 
             if (value.Data != null)
             {
-                foreach (var item in value?.Data)
+                foreach (var item in value.Data)
                 {
                     lobbyInfo.lobbyData.Add(new TestLobby.LobbyDataField
                     (
