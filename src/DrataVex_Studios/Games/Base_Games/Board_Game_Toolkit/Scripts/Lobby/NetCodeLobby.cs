@@ -158,20 +158,20 @@ public abstract class NetCodeLobby<LobbyType> : LobbyBase<LobbyType> where Lobby
 
     protected override async Task<string> joinLobby(string lobbyID)
     {
-        string joinCode = null;
+        string joinedLobbyID = null;
         await LobbyTask
         (
             Task.Run(async () =>
             {
                 lobby = await Lobbies.Instance.JoinLobbyByIdAsync(lobbyID);
-                joinCode = lobby.Id;
+                joinedLobbyID = lobby.Id;
             })
         );
-        return joinCode;
+        return joinedLobbyID;
     }
     protected override async Task<string> joinLobby(string lobbyID, string password)
     {
-        string joinCode = null;
+        string joinedLobbyID = null;
         await LobbyTask
         (
             Task.Run(async () =>
@@ -182,27 +182,27 @@ public abstract class NetCodeLobby<LobbyType> : LobbyBase<LobbyType> where Lobby
                 };
 
                 lobby = await Lobbies.Instance.JoinLobbyByIdAsync(lobbyID, opt);
-                joinCode = lobby.Id;
+                joinedLobbyID = lobby.Id;
             })
         );
-        return joinCode;
+        return joinedLobbyID;
     }
     protected override async Task<string> joinLobbyWithCode(string code)
     {
-        string joinCode = null;
+        string joinedLobbyID = null;
         await LobbyTask
         (
             Task.Run(async () =>
             {
                 lobby = await Lobbies.Instance.JoinLobbyByCodeAsync(code);
-                joinCode = lobby.Id;
+                joinedLobbyID = lobby.Id;
             })
         );
-        return joinCode;
+        return joinedLobbyID;
     }
     protected override async Task<string> joinLobbyWithCode(string code, string password)
     {
-        string joinCode = null;
+        string joinedLobbyID = null;
         await LobbyTask
         (
             Task.Run(async () =>
@@ -213,23 +213,23 @@ public abstract class NetCodeLobby<LobbyType> : LobbyBase<LobbyType> where Lobby
                 };
 
                 lobby = await Lobbies.Instance.JoinLobbyByCodeAsync(code, opt);
-                joinCode = lobby.Id;
+                joinedLobbyID = lobby.Id;
             })
         );
-        return joinCode;
+        return joinedLobbyID;
     }
     protected override async Task<string> quickJoinLobby()
     {
-        string joinCode = null;
+        string joinedLobbyID = null;
         await LobbyTask
         (
             Task.Run(async () =>
             {
                 lobby = await Lobbies.Instance.QuickJoinLobbyAsync();
-                joinCode = lobby.Id;
+                joinedLobbyID = lobby.Id;
             })
         );
-        return joinCode;
+        return joinedLobbyID;
     }
     protected override async Task<bool> leaveLobby()
     {
