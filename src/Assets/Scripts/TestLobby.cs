@@ -54,8 +54,7 @@ public class TestLobby : NetCodeLobby<TestLobby>{
                 };
             }
 
-            Lobby lobby = await LobbyService.Instance.CreateLobbyAsync(lobbyName, maxPlayers, newLobbyOptions);
-            this.lobby = lobby;
+            this.lobby = await LobbyService.Instance.CreateLobbyAsync(lobbyName, maxPlayers, newLobbyOptions);
 
             Log($"'{this.lobby.Name}' was created with max players: {this.lobby.MaxPlayers}.", LogType.Log);
 
@@ -147,8 +146,7 @@ public class TestLobby : NetCodeLobby<TestLobby>{
 
             if (!lobbyData.password.IsNullOrWhiteSpace()) options.Password = lobbyData.password;
 
-			var lobby = await LobbyService.Instance.UpdateLobbyAsync(LobbyID, options);
-            this.lobby = lobby;
+			lobby = await LobbyService.Instance.UpdateLobbyAsync(LobbyID, options);
         }));
     }
 
@@ -165,8 +163,7 @@ public class TestLobby : NetCodeLobby<TestLobby>{
 			}
 			options.Data = newData;
 
-			var lobby = await LobbyService.Instance.UpdatePlayerAsync(LobbyID, playerID, options);
-            this.lobby = lobby;
+			lobby = await LobbyService.Instance.UpdatePlayerAsync(LobbyID, playerID, options);
         }));
     }
 
