@@ -93,13 +93,13 @@ public class TestLobby : NetCodeLobby<TestLobby>{
 
             //Structure how lobby data is ordered.
             var order = new List<QueryOrder>();
-            var orderList = options.sortOrder == SortOrder.Ascending;
+            var ascending = options.sortOrder == SortOrder.Ascending;
             switch (options.orderBy) {
-                case OrderLobbyBy.DateCreated: order.Add(new(orderList, QueryOrder.FieldOptions.Created)); break;
-                case OrderLobbyBy.Name: order.Add(new(orderList, QueryOrder.FieldOptions.Name)); break;
-                case OrderLobbyBy.ID: order.Add(new(orderList, QueryOrder.FieldOptions.LobbyId)); break;
-                case OrderLobbyBy.MaxPlayers: order.Add(new(orderList, QueryOrder.FieldOptions.MaxPlayers)); break;
-                case OrderLobbyBy.DateUpdated: order.Add(new(orderList, QueryOrder.FieldOptions.LastUpdated)); break;
+                case OrderLobbyBy.DateCreated: order.Add(new(ascending, QueryOrder.FieldOptions.Created)); break;
+                case OrderLobbyBy.Name: order.Add(new(ascending, QueryOrder.FieldOptions.Name)); break;
+                case OrderLobbyBy.ID: order.Add(new(ascending, QueryOrder.FieldOptions.LobbyId)); break;
+                case OrderLobbyBy.MaxPlayers: order.Add(new(ascending, QueryOrder.FieldOptions.MaxPlayers)); break;
+                case OrderLobbyBy.DateUpdated: order.Add(new(ascending, QueryOrder.FieldOptions.LastUpdated)); break;
             }
 
             //Combine the filters and order structure to the querying options.
