@@ -99,8 +99,7 @@ public abstract class UnityAuthenticator<Auth> : AuthenticatorBase<Auth> where A
     {
         InitializationOptions options = new InitializationOptions();
 
-        var profile = "default";
-        options.SetProfile(profile);
+        options.SetProfile("default");
 
         await UnityServices.InitializeAsync(options);
     }
